@@ -1691,7 +1691,9 @@ namespace Melmevan.SHDLC.SFC5xxx {
         /// </summary>
         public ValveAmplifierConfig ValveAmplifierConfiguration {
             get {
-                return new ValveAmplifierConfig();
+                ValveAmplifierConfig config;
+                SFC5xxxException.ThrowIfError(SFC5xxxDriverDllAdapter.ValveGetAmpConfig(_Connection.PortHandle, _SlaveAddr, out config.Rshunt, out config.Rfb, out config.Rn, out config.Rsel3, out config.Rsel2, out config.Rsel1));
+                return config;
             }
         }
 
@@ -1700,7 +1702,13 @@ namespace Melmevan.SHDLC.SFC5xxx {
         /// </summary>
         public ValveAmplifierSettings ValveAmplifierSettings {
             get {
-                return new ValveAmplifierSettings();
+                ValveAmplifierSettings settings;
+                Byte sel3, sel2, sel1;
+                SFC5xxxException.ThrowIfError(SFC5xxxDriverDllAdapter.ValveGetAmpSettings(_Connection.PortHandle, _SlaveAddr, out sel3, out sel2, out sel1, out settings.SoftGain));
+                settings.Sel3 = sel3 != 0;
+                settings.Sel2 = sel2 != 0;
+                settings.Sel1 = sel1 != 0;
+                return settings;
             }
         }
 
@@ -2072,5 +2080,18 @@ namespace Melmevan.SHDLC.SFC5xxx {
         /// Maximum number of flow controller coefficients
         /// </summary>
         protected const int MAX_NUMBER_CONTROLLER_COEFF = 20;
+    }
+
+    /// <summary>
+    /// SFC5xxx mass flow controller
+    /// </summary>
+    public class SFC5xxxDevice : SFC5xxxDeviceBase {
+        /// <summary>
+        /// Constructor of an SFC5xxx device on a connection
+        /// </summary>
+        /// <param name="aConnection">The serial connection this device should be hooked to</param>
+        /// <param name="aSlaveAdr">SHDLC slave adress of the device</param>
+        public SFC5xxxDevice(ShdlcConnection aConnection, int aSlaveAdr) : base(aConnection, aSlaveAdr) {
+        }
     }
 }
