@@ -14,12 +14,6 @@
 #define ERR_SFC_ANSWER_LENGTH  0x0404u /* the device's answer has a wrong length */
 #define BUFFER_VALUES          60      /* values the caller's buffer holds */
 
-#define DEVICE_OR_RETURN                                       \
-    struct device *d;                                          \
-    uint32_t found_ = sim_find(aPortHandle, aSlaveAdr, &d);   \
-    if (found_ != ERR_OK)                                      \
-        return found_;
-
 /* a setting that the Set function writes (up to aMax) and the Get function reads back */
 #define SETTING(aSetName, aGetName, aType, aField, aMax)                                  \
     uint32_t aSetName(uint32_t aPortHandle, uint8_t aSlaveAdr, aType aValue)              \

@@ -265,10 +265,7 @@ uint32_t GetBroadcastResponse(uint32_t aPortHandle, uint8_t aSlaveAdr, uint32_t 
 uint32_t GetDeviceInfo(uint32_t aPortHandle, uint8_t aSlaveAdr, uint32_t aResponseTimeoutMs, uint8_t aInfoType, char *aInfo,
                        uint32_t aStringMaxSize)
 {
-    struct device *d;
-    uint32_t error = sim_find(aPortHandle, aSlaveAdr, &d);
-    if (error != ERR_OK)
-        return error;
+    DEVICE_OR_RETURN
     if (aInfoType > 3)
         return sim_answer(d, ST_RANGE);
     return sim_copy_string(aInfo, aStringMaxSize, d->info[aInfoType]);
@@ -277,10 +274,7 @@ uint32_t GetDeviceInfo(uint32_t aPortHandle, uint8_t aSlaveAdr, uint32_t aRespon
 /* product name (1), article code (2) and serial number (3) are writable */
 uint32_t SetDeviceInfo(uint32_t aPortHandle, uint8_t aSlaveAdr, uint8_t aInfoType, const char *aInfo)
 {
-    struct device *d;
-    uint32_t error = sim_find(aPortHandle, aSlaveAdr, &d);
-    if (error != ERR_OK)
-        return error;
+    DEVICE_OR_RETURN
     if (aInfoType < 1 || aInfoType > 3)
         return sim_answer(d, ST_RANGE);
     if (strlen(aInfo) >= sizeof d->info[aInfoType])
@@ -347,11 +341,9 @@ uint32_t SetBaudrate(uint32_t aPortHandle, uint8_t aMode, uint8_t aSlaveAdr, uin
 
 uint32_t GetBaudrate(uint32_t aPortHandle, uint8_t aSlaveAdr, uint32_t *aBaudrate)
 {
-    struct device *d;
-    uint32_t error = sim_find(aPortHandle, aSlaveAdr, &d);
-    if (error == ERR_OK)
-        *aBaudrate = d->baud;
-    return error;
+    DEVICE_OR_RETURN
+    *aBaudrate = d->baud;
+    return ERR_OK;
 }
 
 static int hex_value(char c)
@@ -393,14 +385,12 @@ static uint32_t check_record(const char *aLine, size_t aLength, int *aType)
 uint32_t UpdateFirmware(uint32_t aPortHandle, uint8_t aSlaveAdr, const char *aHexFilePath, uint32_t aMicrocontroller,
                         FwUpdateCallback aCallback, uint8_t aEmergency)
 {
-    struct device *d;
-    uint32_t error = sim_find(aPortHandle, aSlaveAdr, &d);
-    if (error != ERR_OK)
-        return error;
+    DEVICE_OR_RETURN
     FILE *file = aHexFilePath != NULL ? fopen(aHexFilePath, "r") : NULL;
     if (file == NULL)
         return ERR_FW_FILE;
     char line[600];
+    uint32_t error = ERR_OK;
     unsigned records = 0;
     int type = -1;
     while (error == ERR_OK && fgets(line, sizeof line, file) != NULL) {
@@ -431,10 +421,7 @@ uint32_t UpdateFirmware(uint32_t aPortHandle, uint8_t aSlaveAdr, const char *aHe
 
 uint32_t GetDeviceErrorState(uint32_t aPortHandle, uint8_t aSlaveAdr, uint8_t aFlags, uint32_t *aErrorState, uint8_t *aLastError)
 {
-    struct device *d;
-    uint32_t error = sim_find(aPortHandle, aSlaveAdr, &d);
-    if (error != ERR_OK)
-        return error;
+    DEVICE_OR_RETURN
     *aErrorState = d->error_state;
     *aLastError = d->last_error;
     if (aFlags & 0x01) {
@@ -446,20 +433,15 @@ uint32_t GetDeviceErrorState(uint32_t aPortHandle, uint8_t aSlaveAdr, uint8_t aF
 
 uint32_t GetProductSubType(uint32_t aPortHandle, uint8_t aSlaveAdr, uint8_t *aProductSubType)
 {
-    struct device *d;
-    uint32_t error = sim_find(aPortHandle, aSlaveAdr, &d);
-    if (error == ERR_OK)
-        *aProductSubType = 0x01;
-    return error;
+    DEVICE_OR_RETURN
+    *aProductSubType = 0x01;
+    return ERR_OK;
 }
 
 uint32_t GetVersionNbr(uint32_t aPortHandle, uint8_t aSlaveAdr, uint8_t *aFwMajor, uint8_t *aFwMinor, uint8_t *aFwDebug,
                        uint8_t *aHwMajor, uint8_t *aHwMinor, uint8_t *aShdlcMajor, uint8_t *aShdlcMinor)
 {
-    struct device *d;
-    uint32_t error = sim_find(aPortHandle, aSlaveAdr, &d);
-    if (error != ERR_OK)
-        return error;
+    DEVICE_OR_RETURN
     *aFwMajor = d->fw_major;
     *aFwMinor = d->fw_minor;
     *aFwDebug = 0;
@@ -472,38 +454,30 @@ uint32_t GetVersionNbr(uint32_t aPortHandle, uint8_t aSlaveAdr, uint8_t *aFwMajo
 
 uint32_t GetSystemUpTime(uint32_t aPortHandle, uint8_t aSlaveAdr, uint32_t *aSystemUpTime)
 {
-    struct device *d;
-    uint32_t error = sim_find(aPortHandle, aSlaveAdr, &d);
-    if (error == ERR_OK)
-        *aSystemUpTime = (uint32_t)(sim_now() - d->started);
-    return error;
+    DEVICE_OR_RETURN
+    *aSystemUpTime = (uint32_t)(sim_now() - d->started);
+    return ERR_OK;
 }
 
 uint32_t GetReplyDelay(uint32_t aPortHandle, uint8_t aSlaveAdr, uint16_t *aReplyDelay)
 {
-    struct device *d;
-    uint32_t error = sim_find(aPortHandle, aSlaveAdr, &d);
-    if (error == ERR_OK)
-        *aReplyDelay = d->reply_delay;
-    return error;
+    DEVICE_OR_RETURN
+    *aReplyDelay = d->reply_delay;
+    return ERR_OK;
 }
 
 uint32_t SetReplyDelay(uint32_t aPortHandle, uint8_t aSlaveAdr, uint16_t aReplyDelay)
 {
-    struct device *d;
-    uint32_t error = sim_find(aPortHandle, aSlaveAdr, &d);
-    if (error == ERR_OK)
-        d->reply_delay = aReplyDelay;
-    return error;
+    DEVICE_OR_RETURN
+    d->reply_delay = aReplyDelay;
+    return ERR_OK;
 }
 
 uint32_t DeviceReset(uint32_t aPortHandle, uint8_t aSlaveAdr)
 {
-    struct device *d;
-    uint32_t error = sim_find(aPortHandle, aSlaveAdr, &d);
-    if (error == ERR_OK)
-        device_reset(d);
-    return error;
+    DEVICE_OR_RETURN
+    device_reset(d);
+    return ERR_OK;
 }
 
 /* mode 0: the device at aSlaveAdr takes the new address and answers there only */
@@ -523,29 +497,22 @@ uint32_t SetDeviceAddress(uint32_t aPortHandle, uint8_t aMode, uint8_t aSlaveAdr
 
 uint32_t GetDeviceAddress(uint32_t aPortHandle, uint8_t aSlaveAdr, uint8_t *aDeviceAdr)
 {
-    struct device *d;
-    uint32_t error = sim_find(aPortHandle, aSlaveAdr, &d);
-    if (error == ERR_OK)
-        *aDeviceAdr = d->address;
-    return error;
+    DEVICE_OR_RETURN
+    *aDeviceAdr = d->address;
+    return ERR_OK;
 }
 
 /* settings back to their factory values; address, baud rate, identity and memories stay */
 uint32_t FactoryReset(uint32_t aPortHandle, uint8_t aSlaveAdr)
 {
-    struct device *d;
-    uint32_t error = sim_find(aPortHandle, aSlaveAdr, &d);
-    if (error == ERR_OK)
-        device_factory_settings(d);
-    return error;
+    DEVICE_OR_RETURN
+    device_factory_settings(d);
+    return ERR_OK;
 }
 
 uint32_t GetAccessLevelAdv(uint32_t aPortHandle, uint8_t aSlaveAdr, uint8_t *aAccessLevel, uint8_t *aVolatileInfo)
 {
-    struct device *d;
-    uint32_t error = sim_find(aPortHandle, aSlaveAdr, &d);
-    if (error != ERR_OK)
-        return error;
+    DEVICE_OR_RETURN
     *aAccessLevel = d->access_level;
     *aVolatileInfo = d->volatile_info;
     return ERR_OK;
@@ -560,10 +527,7 @@ uint32_t GetAccessLevel(uint32_t aPortHandle, uint8_t aSlaveAdr, uint8_t *aAcces
 /* levels 0..3; the access level falls back to 0 at a reset */
 uint32_t SetAccessLevelAdv(uint32_t aPortHandle, uint8_t aSlaveAdr, uint8_t aAccessLevel, uint8_t aVolatileInfo, uint64_t aPassword)
 {
-    struct device *d;
-    uint32_t error = sim_find(aPortHandle, aSlaveAdr, &d);
-    if (error != ERR_OK)
-        return error;
+    DEVICE_OR_RETURN
     if (aAccessLevel > 3 || aVolatileInfo > 1)
         return sim_answer(d, ST_RANGE);
     d->access_level = aAccessLevel;
@@ -573,9 +537,6 @@ uint32_t SetAccessLevelAdv(uint32_t aPortHandle, uint8_t aSlaveAdr, uint8_t aAcc
 
 uint32_t SetAccessLevel(uint32_t aPortHandle, uint8_t aSlaveAdr, uint8_t aAccessLevel, uint64_t aPassword)
 {
-    struct device *d;
-    uint32_t error = sim_find(aPortHandle, aSlaveAdr, &d);
-    if (error != ERR_OK)
-        return error;
+    DEVICE_OR_RETURN
     return SetAccessLevelAdv(aPortHandle, aSlaveAdr, aAccessLevel, d->volatile_info, aPassword);
 }

@@ -37,6 +37,13 @@
 
 #define DEV_STATE(st) (ERR_DEVICE_STATE | (uint32_t)(st))
 
+/* in a driver function of (aPortHandle, aSlaveAdr, ...): d is the addressed device, or the function returns the error */
+#define DEVICE_OR_RETURN                                      \
+    struct device *d;                                         \
+    uint32_t found_ = sim_find(aPortHandle, aSlaveAdr, &d);  \
+    if (found_ != ERR_OK)                                     \
+        return found_;
+
 #define FLASH_LOCATIONS  8
 #define SENSOR_FIELDS    4
 #define EEPROM_SIZE      (16 * 1024)
