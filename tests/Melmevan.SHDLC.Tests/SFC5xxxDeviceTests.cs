@@ -192,8 +192,8 @@ namespace Melmevan.SHDLC.Tests
       Assert.All(device.ReadCalibrationDataFromFlash(3), b => Assert.Equal(0xFF, b));
       Assert.False(device.GetFlashCalibInfo(3).CalibValid);
       Assert.Equal(CalibrationBackupSate.NoBackupAvailable, device.GetCalibrationBackupState(3));
-      Assert.ThrowsAny<Exception>(() => device.RestoreCalibrationBackup(3));
-      Assert.ThrowsAny<Exception>(() => device.WriteCalibrationDataToFlash(40, air)); // beyond the flash
+      Assert.Throws<SFC5xxxException>(() => device.RestoreCalibrationBackup(3));
+      Assert.Throws<SFC5xxxException>(() => device.WriteCalibrationDataToFlash(40, air)); // beyond the flash
     }
 
     [Fact]
