@@ -76,15 +76,21 @@ static struct port *port_of(uint32_t aPortHandle)
     return NULL;
 }
 
+/* device aIndex of the port's bus, where it is present and listens at the port's baud rate */
+static struct device *heard(const struct port *aPort, int aIndex)
+{
+    struct device *d = &bus_of(aPort->com)->devices[aIndex];
+    return d->present && d->baud == aPort->baud ? d : NULL;
+}
+
 uint32_t sim_find(uint32_t aPortHandle, uint8_t aAddress, struct device **aDevice)
 {
     struct port *port = port_of(aPortHandle);
     if (port == NULL)
         return ERR_PORT_HANDLE;
-    struct bus *bus = bus_of(port->com);
     for (int i = 0; i < MAX_DEVICES; i++) {
-        struct device *d = &bus->devices[i];
-        if (d->present && d->address == aAddress && d->baud == port->baud) {
+        struct device *d = heard(port, i);
+        if (d != NULL && d->address == aAddress) {
             *aDevice = d;
             return ERR_OK;
         }
@@ -228,10 +234,9 @@ uint32_t TransmitBroadcast(uint32_t aPortHandle, uint8_t aCommand, const uint8_t
     struct port *port = port_of(aPortHandle);
     if (port == NULL)
         return ERR_PORT_HANDLE;
-    struct bus *bus = bus_of(port->com);
     for (int i = 0; i < MAX_DEVICES; i++) {
-        struct device *d = &bus->devices[i];
-        if (!d->present || d->baud != port->baud)
+        struct device *d = heard(port, i);
+        if (d == NULL)
             continue;
         d->broadcast_pending = 1;
         d->broadcast_cmd = aCommand;
@@ -313,8 +318,7 @@ uint32_t SetBaudrate(uint32_t aPortHandle, uint8_t aMode, uint8_t aSlaveAdr, uin
         if (!valid_baudrate(aBaudrate))
             return ERR_PARAMETER;
         for (int i = 0; i < MAX_DEVICES; i++) {
-            d = &bus_of(port->com)->devices[i];
-            if (!d->present || d->baud != port->baud)
+            if ((d = heard(port, i)) == NULL)
                 continue;
             d->baud = aBaudrate;
             d->broadcast_pending = 1;
