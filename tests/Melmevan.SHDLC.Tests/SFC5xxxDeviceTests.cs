@@ -27,6 +27,8 @@ namespace Melmevan.SHDLC.Tests
       device.Transceive(100, 0x60, new byte[] { 0x05 }.Concat(BigEndian(0.25f)).ToArray(), out byte state, out byte[] rx);
       device.Transceive(100, 0x60, new byte[] { 0x06 }, out state, out rx);
       Assert.Equal(BigEndian(0.25f), rx);
+      var noData = Assert.Throws<SFC5xxxException>(() => device.Transceive(100, 0x30, null, out state, out rx));
+      Assert.Equal(Connection.TranslateErrorCode(0x0301), noData.Message); // the device's answer to a frame without data
       var ex = Assert.Throws<SFC5xxxException>(() => Device(9).Transceive(100, 0x60, new byte[] { 0x06 }, out state, out rx));
       Assert.Equal(Connection.TranslateErrorCode(0x0201), ex.Message); // the SHDLC text of a timeout
 

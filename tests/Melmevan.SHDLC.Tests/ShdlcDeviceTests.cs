@@ -191,6 +191,12 @@ namespace Melmevan.SHDLC.Tests
       Assert.Equal("1.30", ex.DeviceFwVersion.ToString());
       Assert.Equal("1.40", ex.MinRequiredFwVersion.ToString());
       Assert.Throws<CmdNotSupportedByFwException>(() => old.ReadMeasuredValues2Sensors(DataScaling.Normalized, out float f1, out float f2));
+
+      old.SetDeviceAddress(AddressType.Driver, 0); // the same object, pointed at the new firmware and back
+      Assert.Equal("1.63", old.FirmwareVersion.ToString());
+      old.ReadMeasuredValues2Sensors(DataScaling.Normalized, out float flow1, out float flow2);
+      old.SetDeviceAddress(AddressType.Driver, 3);
+      Assert.Throws<CmdNotSupportedByFwException>(() => old.ReadMeasuredValues2Sensors(DataScaling.Normalized, out flow1, out flow2));
     }
   }
 }

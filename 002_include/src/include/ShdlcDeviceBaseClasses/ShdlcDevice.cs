@@ -346,6 +346,7 @@ namespace Melmevan.SHDLC
       {
         case AddressType.Driver:
           _SlaveAddr = (byte)aSlaveAdr;
+          _CurrentFwVersion = null;
           break;
         case AddressType.Device:
           ShdlcException.ThrowIfError(ShdlcDriverDllAdapter.SetDeviceAddress(_Connection.PortHandle, 0, _SlaveAddr, (byte)aSlaveAdr));

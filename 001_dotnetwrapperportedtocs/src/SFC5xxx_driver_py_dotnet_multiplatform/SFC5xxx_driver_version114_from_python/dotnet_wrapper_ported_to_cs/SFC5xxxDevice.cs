@@ -574,7 +574,7 @@ namespace Melmevan.SHDLC.SFC5xxx {
         /// <param name="aRxData">Received bytes (null for nothing received)</param>
         public void Transceive(int aResponseTimeoutMs, byte aCommand, byte[] aTxData, out byte aState, out byte[] aRxData) {
             try {
-                _Connection.Transceive(_SlaveAddr, aResponseTimeoutMs, aCommand, aTxData, out aState, out aRxData);
+                _Connection.Transceive(_SlaveAddr, aResponseTimeoutMs, aCommand, (aTxData == null) ? new byte[0] : aTxData, out aState, out aRxData);
             } catch (ShdlcException ex) {
                 throw new SFC5xxxException(ex.ErrorCode);
             }
