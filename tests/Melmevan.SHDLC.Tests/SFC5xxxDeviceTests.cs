@@ -196,6 +196,11 @@ namespace Melmevan.SHDLC.Tests
       Assert.Equal(CalibrationBackupSate.NoBackupAvailable, device.GetCalibrationBackupState(3));
       Assert.Throws<SFC5xxxException>(() => device.RestoreCalibrationBackup(3));
       Assert.Throws<SFC5xxxException>(() => device.WriteCalibrationDataToFlash(40, air)); // beyond the flash
+
+      device.WriteCalibrationDataToFlash(3, new byte[] { 1, 2, 3, 4 }); // a shorter block: the rest of the location stays cleared
+      byte[] written = device.ReadCalibrationDataFromFlash(3);
+      Assert.Equal(new byte[] { 1, 2, 3, 4 }, written[..4]);
+      Assert.All(written[4..], b => Assert.Equal(0xFF, b));
     }
 
     [Fact]

@@ -1009,7 +1009,7 @@ namespace Melmevan.SHDLC.SFC5xxx {
         public void WriteCalibrationDataToFlash(int aDestinationFlashLocation, Byte[] aCalibData) {
             UInt32 pStartAddress = (UInt32)((aDestinationFlashLocation + 2) * 16384);
             DeleteCalibrationDataOnFlash(aDestinationFlashLocation);
-            WriteMemory8(MemoryDevice.Flash, pStartAddress, 16384, aCalibData);
+            WriteMemory8(MemoryDevice.Flash, pStartAddress, (UInt32)Math.Min(aCalibData.Length, 16384), aCalibData);
         }
 
         /// <summary>
