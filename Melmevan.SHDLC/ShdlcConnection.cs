@@ -357,14 +357,14 @@ namespace Melmevan.SHDLC
             bitsStr = "x64\\";
             resourceAsBytes = (byte[])Resource.Resource.ResourceManager.GetObject(driverDllName + "_x64");
             Melmevan.FileIO.ResourceUpdater.UpdateResource(resourceAsBytes, bitsStr + dllFullName,
-              Melmevan.FileIO.ResourceUpdater.StandardGovernors.COMRESSED);
+              Melmevan.FileIO.ResourceUpdater.StandardGovernors.COMPRESSED);
           }
           else
           {
             bitsStr = "x86\\";
             resourceAsBytes = (byte[])Resource.Resource.ResourceManager.GetObject(driverDllName + "_x86");
             Melmevan.FileIO.ResourceUpdater.UpdateResource(resourceAsBytes, bitsStr + dllFullName,
-              Melmevan.FileIO.ResourceUpdater.StandardGovernors.COMRESSED);
+              Melmevan.FileIO.ResourceUpdater.StandardGovernors.COMPRESSED);
           }
 
           // The following loads the DLL

@@ -24,7 +24,7 @@ namespace Melmevan.FileIO
       /// <summary>
       /// The resource holds GZip data: it is written unpacked, where the file differs from it.
       /// </summary>
-      COMRESSED,
+      COMPRESSED,
     }
 
     /// <summary>
@@ -53,7 +53,7 @@ namespace Melmevan.FileIO
           }
           content = aResource;
           break;
-        case StandardGovernors.COMRESSED:
+        case StandardGovernors.COMPRESSED:
           using (MemoryStream unpacked = new MemoryStream())
           {
             using (GZipStream gzip = new GZipStream(new MemoryStream(aResource), CompressionMode.Decompress))
