@@ -479,19 +479,19 @@ namespace Melmevan.SHDLC.SFC5xxx {
         }
 
 
-        public static void SetMCBDataValveLut(ShdlcConnection aConnecton, byte aSlaveAdr, float[] aInputValues, float[] aOutputValues) {
+        public static void SetMCBDataValveLut(ShdlcConnection aConnection, byte aSlaveAdr, float[] aInputValues, float[] aOutputValues) {
             var txData = new byte[aInputValues.Length * 8 + 1];
             txData[0] = 0x16; // Sub-command mcb.data.valve.lut
             for(int i = 0; i < aInputValues.Length; i++) {
                 WriteFloatToBuffer(ref txData, 1 + i * 8 + 0 , aInputValues[i]);
                 WriteFloatToBuffer(ref txData, 1 + i * 8 + 4, aOutputValues[i]);
             }
-            Transceive(aConnecton, aSlaveAdr, 100, 0x50, txData); // 0x50: Setup
+            Transceive(aConnection, aSlaveAdr, 100, 0x50, txData); // 0x50: Setup
         }
 
-        public static void GetMCBDataValveLut(ShdlcConnection aConnecton, byte aSlaveAdr, out float[] aInputValues, out float[] aOutputValues) {
+        public static void GetMCBDataValveLut(ShdlcConnection aConnection, byte aSlaveAdr, out float[] aInputValues, out float[] aOutputValues) {
             byte[] rxData;
-            Transceive(aConnecton, aSlaveAdr, 100, 0x50,
+            Transceive(aConnection, aSlaveAdr, 100, 0x50,
                         new byte[] { 0x96 }, // Sub-command mcb.data.valve.lut
                         out rxData, 0, 255, 8); // 0x50: Setup
             aInputValues = new float[rxData.Length / 8];
@@ -502,19 +502,19 @@ namespace Melmevan.SHDLC.SFC5xxx {
             }
         }
 
-        public static void SetMCBDataPiLut(ShdlcConnection aConnecton, byte aSlaveAdr, float[] aInputValues, float[] aOutputValues) {
+        public static void SetMCBDataPiLut(ShdlcConnection aConnection, byte aSlaveAdr, float[] aInputValues, float[] aOutputValues) {
             var txData = new byte[aInputValues.Length * 8 + 1];
             txData[0] = 0x13; // Sub-command mcb.data.pi.lut
             for(int i = 0; i < aInputValues.Length; i++) {
                 WriteFloatToBuffer(ref txData, 1 + i * 8 + 0, aInputValues[i]);
                 WriteFloatToBuffer(ref txData, 1 + i * 8 + 4, aOutputValues[i]);
             }
-            Transceive(aConnecton, aSlaveAdr, 100, 0x50, txData); // 0x50: Setup
+            Transceive(aConnection, aSlaveAdr, 100, 0x50, txData); // 0x50: Setup
         }
 
-        public static void GetMCBDataPiLut(ShdlcConnection aConnecton, byte aSlaveAdr, out float[] aInputValues, out float[] aOutputValues) {
+        public static void GetMCBDataPiLut(ShdlcConnection aConnection, byte aSlaveAdr, out float[] aInputValues, out float[] aOutputValues) {
             byte[] rxData;
-            Transceive(aConnecton, aSlaveAdr, 100, 0x50,
+            Transceive(aConnection, aSlaveAdr, 100, 0x50,
                         new byte[] { 0x93 }, // Sub-command mcb.data.pi.lut
                         out rxData, 0, 255, 1); // 0x50: Setup
             aInputValues = new float[rxData.Length / 8];
@@ -525,16 +525,16 @@ namespace Melmevan.SHDLC.SFC5xxx {
             }
         }
 
-        public static void SetMcbDataSetpointDelayFirCoefficients(ShdlcConnection aConnecton, byte aSlaveAdr, float[] aCoefficients) {
+        public static void SetMcbDataSetpointDelayFirCoefficients(ShdlcConnection aConnection, byte aSlaveAdr, float[] aCoefficients) {
             var txData = new byte[aCoefficients.Length * 4 + 1];
             txData[0] = 0x17; // Sub-command mcb.data.setpoint.delay.firCoefficients
             WriteFloatArrayToBuffer(ref txData, 1, aCoefficients);
-            Transceive(aConnecton, aSlaveAdr, 100, 0x50, txData);
+            Transceive(aConnection, aSlaveAdr, 100, 0x50, txData);
         }
 
-        public static void GetMcbDataSetpointDelayFirCoefficients(ShdlcConnection aConnecton, byte aSlaveAdr, out float[] aCoefficients) {
+        public static void GetMcbDataSetpointDelayFirCoefficients(ShdlcConnection aConnection, byte aSlaveAdr, out float[] aCoefficients) {
             byte[] rxData;
-            Transceive(aConnecton, aSlaveAdr, 100, 0x50,
+            Transceive(aConnection, aSlaveAdr, 100, 0x50,
                         new byte[] {
                             0x97 // Sub-command mcb.data.setpoint.delay.firCoefficients
                         },
@@ -542,16 +542,16 @@ namespace Melmevan.SHDLC.SFC5xxx {
             aCoefficients = ReadFloatArrayFromBuffer(ref rxData, 0);
         }
 
-        public static void ValveSetInductionTau(ShdlcConnection aConnecton, byte aSlaveAdr, float aTau) {
+        public static void ValveSetInductionTau(ShdlcConnection aConnection, byte aSlaveAdr, float aTau) {
             var txData = new byte[5];
             txData[0] = 0x05; // Sub-command valve.induction.tau
             WriteFloatToBuffer(ref txData, 1, aTau);
-            Transceive(aConnecton, aSlaveAdr, 100, 0x60, txData);
+            Transceive(aConnection, aSlaveAdr, 100, 0x60, txData);
         }
 
-        public static void ValveGetInductionTau(ShdlcConnection aConnecton, byte aSlaveAdr, out float aTau) {
+        public static void ValveGetInductionTau(ShdlcConnection aConnection, byte aSlaveAdr, out float aTau) {
             byte[] rxData;
-            Transceive(aConnecton, aSlaveAdr, 100, 0x60,
+            Transceive(aConnection, aSlaveAdr, 100, 0x60,
                         new byte[] {
                             0x06 // Sub-command valve.induction.tau
                         },
@@ -559,16 +559,16 @@ namespace Melmevan.SHDLC.SFC5xxx {
             aTau = ReadFloatFromBuffer(ref rxData, 0);
         }
 
-        public static void ValveSetNominalResistance(ShdlcConnection aConnecton, byte aSlaveAdr, float aResistance) {
+        public static void ValveSetNominalResistance(ShdlcConnection aConnection, byte aSlaveAdr, float aResistance) {
             var txData = new byte[5];
             txData[0] = 0x07; // Sub-command valve.nominal.resistance
             WriteFloatToBuffer(ref txData, 1, aResistance);
-            Transceive(aConnecton, aSlaveAdr, 100, 0x60, txData);
+            Transceive(aConnection, aSlaveAdr, 100, 0x60, txData);
         }
 
-        public static void ValveGetNominalResistance(ShdlcConnection aConnecton, byte aSlaveAdr, out float aResistance) {
+        public static void ValveGetNominalResistance(ShdlcConnection aConnection, byte aSlaveAdr, out float aResistance) {
             byte[] rxData;
-            Transceive(aConnecton, aSlaveAdr, 100, 0x60,
+            Transceive(aConnection, aSlaveAdr, 100, 0x60,
                         new byte[] {
                             0x08 // Sub-command valve.nominal.resistance
                         },
@@ -576,9 +576,9 @@ namespace Melmevan.SHDLC.SFC5xxx {
             aResistance = ReadFloatFromBuffer(ref rxData, 0);
         }
 
-        public static void GetRawFlow(ShdlcConnection aConnecton, byte aSlaveAdr, byte aFlowSensor, out UInt16 aValue) {
+        public static void GetRawFlow(ShdlcConnection aConnection, byte aSlaveAdr, byte aFlowSensor, out UInt16 aValue) {
             byte[] rxData;
-            Transceive(aConnecton, aSlaveAdr, 100, 0x30,
+            Transceive(aConnection, aSlaveAdr, 100, 0x30,
                         new byte[] {
                             0x00,
                             aFlowSensor
@@ -587,9 +587,9 @@ namespace Melmevan.SHDLC.SFC5xxx {
             aValue = ReadUInt16FromBuffer(ref rxData, 0);
         }
 
-        public static void GetSensorRawTemperature(ShdlcConnection aConnecton, byte aSlaveAdr, byte aFlowSensor, out UInt16 aValue) {
+        public static void GetSensorRawTemperature(ShdlcConnection aConnection, byte aSlaveAdr, byte aFlowSensor, out UInt16 aValue) {
             byte[] rxData;
-            Transceive(aConnecton, aSlaveAdr, 100, 0x30,
+            Transceive(aConnection, aSlaveAdr, 100, 0x30,
                         new byte[] {
                             0x08, // Sub-command sensor.rawTemperature
                             aFlowSensor
@@ -598,9 +598,9 @@ namespace Melmevan.SHDLC.SFC5xxx {
             aValue = ReadUInt16FromBuffer(ref rxData, 0);
         }
 
-        public static void GetSensorTemperatureInCelsius(ShdlcConnection aConnecton, byte aSlaveAdr, byte aFlowSensor, out float aValue) {
+        public static void GetSensorTemperatureInCelsius(ShdlcConnection aConnection, byte aSlaveAdr, byte aFlowSensor, out float aValue) {
             byte[] rxData;
-            Transceive(aConnecton, aSlaveAdr, 100, 0x30,
+            Transceive(aConnection, aSlaveAdr, 100, 0x30,
                         new byte[] {
                             0x10, // Sub-command sensor.temperatureInCelsius
                             aFlowSensor
@@ -609,9 +609,9 @@ namespace Melmevan.SHDLC.SFC5xxx {
             aValue = ReadFloatFromBuffer(ref rxData, 0);
         }
 
-        public static void GetRawThermalConductivity(ShdlcConnection aConnecton, byte aSlaveAdr, out UInt16 aValue, byte aUseTempComp) {
+        public static void GetRawThermalConductivity(ShdlcConnection aConnection, byte aSlaveAdr, out UInt16 aValue, byte aUseTempComp) {
             byte[] rxData;
-            Transceive(aConnecton, aSlaveAdr, 100, 0x30,
+            Transceive(aConnection, aSlaveAdr, 100, 0x30,
                         new byte[] {
                             0x01, // Sub-command thermalConductivity
                             aUseTempComp
@@ -620,10 +620,10 @@ namespace Melmevan.SHDLC.SFC5xxx {
             aValue = ReadUInt16FromBuffer(ref rxData, 0);
         }
 
-        public static void GetRawThermalConductivityWithClosedValve(ShdlcConnection aConnecton, byte aSlaveAdr, out UInt16 aValue,
+        public static void GetRawThermalConductivityWithClosedValve(ShdlcConnection aConnection, byte aSlaveAdr, out UInt16 aValue,
             byte aUseTempComp) {
             byte[] rxData;
-            Transceive(aConnecton, aSlaveAdr, 100 + 600, 0x30,
+            Transceive(aConnection, aSlaveAdr, 100 + 600, 0x30,
                         new byte[] {
                             0x02, // Sub-command thermalConductivity with closed valve
                             aUseTempComp
@@ -632,10 +632,10 @@ namespace Melmevan.SHDLC.SFC5xxx {
             aValue = ReadUInt16FromBuffer(ref rxData, 0);
         }
 
-        public static void GetRawThermalConductivity(ShdlcConnection aConnecton, byte aSlaveAdr, byte aUseTempComp, byte aFlowSensor,
+        public static void GetRawThermalConductivity(ShdlcConnection aConnection, byte aSlaveAdr, byte aUseTempComp, byte aFlowSensor,
             out UInt16 aValue) {
             byte[] rxData;
-            Transceive(aConnecton, aSlaveAdr, 100, 0x30,
+            Transceive(aConnection, aSlaveAdr, 100, 0x30,
                 new byte[] {
                     0x01, // Sub-command thermalConductivity
                     aUseTempComp,
@@ -645,10 +645,10 @@ namespace Melmevan.SHDLC.SFC5xxx {
             aValue = ReadUInt16FromBuffer(ref rxData, 0);
         }
 
-        public static void GetRawThermalConductivityWithClosedValve(ShdlcConnection aConnecton, byte aSlaveAdr, byte aUseTempComp,
+        public static void GetRawThermalConductivityWithClosedValve(ShdlcConnection aConnection, byte aSlaveAdr, byte aUseTempComp,
             byte aFlowSensor, out UInt16 aValue) {
             byte[] rxData;
-            Transceive(aConnecton, aSlaveAdr, 100 + 600, 0x30,
+            Transceive(aConnection, aSlaveAdr, 100 + 600, 0x30,
                 new byte[] {
                     0x02, // Sub-command thermalConductivity with closed valve
                     aUseTempComp,
@@ -658,16 +658,16 @@ namespace Melmevan.SHDLC.SFC5xxx {
             aValue = ReadUInt16FromBuffer(ref rxData, 0);
         }
 
-        public static void SetMCBDataThermalConductRefTemp(ShdlcConnection aConnecton, byte aSlaveAdr, float aThermalConductRefTemp) {
+        public static void SetMCBDataThermalConductRefTemp(ShdlcConnection aConnection, byte aSlaveAdr, float aThermalConductRefTemp) {
             var txData = new byte[5];
             txData[0] = 0x18; // Sub-command mcb.data.thermalConduct.refTemp
             WriteFloatToBuffer(ref txData, 1, aThermalConductRefTemp);
-            Transceive(aConnecton, aSlaveAdr, 100, 0x50, txData);
+            Transceive(aConnection, aSlaveAdr, 100, 0x50, txData);
         }
 
-        public static void GetMCBDataThermalConductRefTemp(ShdlcConnection aConnecton, byte aSlaveAdr, out float aThermalConductRefTemp) {
+        public static void GetMCBDataThermalConductRefTemp(ShdlcConnection aConnection, byte aSlaveAdr, out float aThermalConductRefTemp) {
             byte[] rxData;
-            Transceive(aConnecton, aSlaveAdr, 100, 0x50,
+            Transceive(aConnection, aSlaveAdr, 100, 0x50,
                         new byte[] {
                             0x98 // Sub-command mcb.data.thermalConduct.refTemp
                         },
@@ -675,18 +675,18 @@ namespace Melmevan.SHDLC.SFC5xxx {
             aThermalConductRefTemp = ReadFloatFromBuffer(ref rxData, 0);
         }
 
-        public static void SetMCBDataThermalConductTempCompCoefficients(ShdlcConnection aConnecton, byte aSlaveAdr,
+        public static void SetMCBDataThermalConductTempCompCoefficients(ShdlcConnection aConnection, byte aSlaveAdr,
             float[] aCoefficients) {
             var txData = new byte[aCoefficients.Length * 4 + 1];
             txData[0] = 0x19; // Sub-command mcb.data.thermalConduct.tempComp.coefficients
             WriteFloatArrayToBuffer(ref txData, 1, aCoefficients);
-            Transceive(aConnecton, aSlaveAdr, 100, 0x50, txData);
+            Transceive(aConnection, aSlaveAdr, 100, 0x50, txData);
         }
 
-        public static void GetMCBDataThermalConductTempCompCoefficients(ShdlcConnection aConnecton, byte aSlaveAdr,
+        public static void GetMCBDataThermalConductTempCompCoefficients(ShdlcConnection aConnection, byte aSlaveAdr,
             out float[] aCoefficients) {
             byte[] rxData;
-            Transceive(aConnecton, aSlaveAdr, 100, 0x50,
+            Transceive(aConnection, aSlaveAdr, 100, 0x50,
                         new byte[] {
                             0x99 // Sub-command mcb.data.thermalConduct.tempComp.coefficients
                         },
@@ -694,10 +694,10 @@ namespace Melmevan.SHDLC.SFC5xxx {
             aCoefficients = ReadFloatArrayFromBuffer(ref rxData, 0);
         }
 
-        public static void MCBThermalConductConfigRefCalib(ShdlcConnection aConnecton, byte aSlaveAdr, byte aForceCloseValve,
+        public static void MCBThermalConductConfigRefCalib(ShdlcConnection aConnection, byte aSlaveAdr, byte aForceCloseValve,
             out UInt16 aRawReferenceValue, out float aReferenceTemperature) {
             byte[] rxData;
-            Transceive(aConnecton, aSlaveAdr, aForceCloseValve == 0 ? 100 : (100 + 600), 0x52,
+            Transceive(aConnection, aSlaveAdr, aForceCloseValve == 0 ? 100 : (100 + 600), 0x52,
                         new byte[] {
                             0x00,
                             aForceCloseValve
@@ -707,16 +707,16 @@ namespace Melmevan.SHDLC.SFC5xxx {
             aReferenceTemperature = ReadFloatFromBuffer(ref rxData, 2);
         }
 
-        public static void SetPressureSensor(ShdlcConnection aConnecton, byte aSlaveAdr, byte aPressureSensor) {
+        public static void SetPressureSensor(ShdlcConnection aConnection, byte aSlaveAdr, byte aPressureSensor) {
             var txData = new byte[2];
             txData[0] = 0x01; // Sub-command pressureSensor
             txData[1] = aPressureSensor;
-            Transceive(aConnecton, aSlaveAdr, 100, 0x67, txData);
+            Transceive(aConnection, aSlaveAdr, 100, 0x67, txData);
         }
 
-        public static void GetPressureSensor(ShdlcConnection aConnecton, byte aSlaveAdr, out byte aPressureSensor) {
+        public static void GetPressureSensor(ShdlcConnection aConnection, byte aSlaveAdr, out byte aPressureSensor) {
             byte[] rxData;
-            Transceive(aConnecton, aSlaveAdr, 100, 0x67,
+            Transceive(aConnection, aSlaveAdr, 100, 0x67,
                         new byte[] {
                             0x81 // Sub-command pressureSensor
                         },
@@ -724,17 +724,17 @@ namespace Melmevan.SHDLC.SFC5xxx {
             aPressureSensor = rxData[0];
         }
 
-        public static void SetMCBDataSensorSignalForControlling(ShdlcConnection aConnecton, byte aSlaveAdr,
+        public static void SetMCBDataSensorSignalForControlling(ShdlcConnection aConnection, byte aSlaveAdr,
             byte aSensorSignalForControlling) {
             var txData = new byte[2];
             txData[0] = 0x1A; // Sub-command mcb.data.sensorSelectedForControlling
             txData[1] = aSensorSignalForControlling;
-            Transceive(aConnecton, aSlaveAdr, 100, 0x50, txData);
+            Transceive(aConnection, aSlaveAdr, 100, 0x50, txData);
         }
 
-        public static void GetMCBDataSensorSignalForControlling(ShdlcConnection aConnecton, byte aSlaveAdr, out byte aSensorSignalForControlling) {
+        public static void GetMCBDataSensorSignalForControlling(ShdlcConnection aConnection, byte aSlaveAdr, out byte aSensorSignalForControlling) {
             byte[] rxData;
-            Transceive(aConnecton, aSlaveAdr, 100, 0x50,
+            Transceive(aConnection, aSlaveAdr, 100, 0x50,
                         new byte[] {
                             0x9A // Sub-command mcb.data.sensorSelectedForControlling
                         },
@@ -742,46 +742,46 @@ namespace Melmevan.SHDLC.SFC5xxx {
             aSensorSignalForControlling = rxData[0];
         }
 
-        public static void CreateCalibrationBackup(ShdlcConnection aConnecton, byte aSlaveAdr, uint flashLocation, UInt64 password) {
+        public static void CreateCalibrationBackup(ShdlcConnection aConnection, byte aSlaveAdr, uint flashLocation, UInt64 password) {
             var data = new byte[13];
             data[0] = 0x00;
             WriteUInt64ToBuffer(ref data, 1, password);
             WriteUInt32ToBuffer(ref data, 9, flashLocation);
-            Transceive(aConnecton, aSlaveAdr, 1000, 0x53, data);
+            Transceive(aConnection, aSlaveAdr, 1000, 0x53, data);
         }
-        public static void RestoreCalibrationBackup(ShdlcConnection aConnecton, byte aSlaveAdr, uint flashLocation) {
+        public static void RestoreCalibrationBackup(ShdlcConnection aConnection, byte aSlaveAdr, uint flashLocation) {
             var data = new byte[5];
             data[0] = 0x80;
             WriteUInt32ToBuffer(ref data, 1, flashLocation);
-            Transceive(aConnecton, aSlaveAdr, 2000, 0x53, data);
+            Transceive(aConnection, aSlaveAdr, 2000, 0x53, data);
         }
 
-        public static void GetCalibrationBackupState(ShdlcConnection aConnecton, byte aSlaveAdr, uint flashLocation, out byte state) {
+        public static void GetCalibrationBackupState(ShdlcConnection aConnection, byte aSlaveAdr, uint flashLocation, out byte state) {
             var data = new byte[5];
             data[0] = 0x81;
             WriteUInt32ToBuffer(ref data, 1, flashLocation);
             byte[] rxData;
-            Transceive(aConnecton, aSlaveAdr, 2000, 0x53, data, out rxData, 1);
+            Transceive(aConnection, aSlaveAdr, 2000, 0x53, data, out rxData, 1);
             state = rxData[0];
         }
 
-        public static void SignalTestSetValvePwmFrequency(ShdlcConnection aConnecton, byte aSlaveAdr, float aFrequency) {
+        public static void SignalTestSetValvePwmFrequency(ShdlcConnection aConnection, byte aSlaveAdr, float aFrequency) {
             var txData = new byte[5];
             txData[0] = 0x06; // Sub-command signalTest.valve.setPwmFrequency
             WriteFloatToBuffer(ref txData, 1, aFrequency);
-            Transceive(aConnecton, aSlaveAdr, 100, 0x6C, txData);
+            Transceive(aConnection, aSlaveAdr, 100, 0x6C, txData);
         }
 
-        public static void SetFlowSensorsSelectionMask(ShdlcConnection aConnecton, byte aSlaveAdr, byte aMask) {
+        public static void SetFlowSensorsSelectionMask(ShdlcConnection aConnection, byte aSlaveAdr, byte aMask) {
             var txData = new byte[2];
             txData[0] = 0x04; // Sub-command flowSensorsSelectionMask
             txData[1] = aMask;
-            Transceive(aConnecton, aSlaveAdr, 100, 0x67, txData);
+            Transceive(aConnection, aSlaveAdr, 100, 0x67, txData);
         }
 
-        public static void GetFlowSensorsSelectionMask(ShdlcConnection aConnecton, byte aSlaveAdr, out byte aMask) {
+        public static void GetFlowSensorsSelectionMask(ShdlcConnection aConnection, byte aSlaveAdr, out byte aMask) {
             byte[] rxData;
-            Transceive(aConnecton, aSlaveAdr, 100, 0x67,
+            Transceive(aConnection, aSlaveAdr, 100, 0x67,
                         new byte[] {
                             0x84 // Sub-command flowSensorsSelectionMask
                         },
@@ -794,21 +794,21 @@ namespace Melmevan.SHDLC.SFC5xxx {
         /// Perform a SHDLC transceive.
         /// </summary>
         /// <remarks>Throws an exception in case any problems occurred while transceiving.</remarks>
-        private static void Transceive(ShdlcConnection aConnecton, byte aSlaveAdr, int aResponseTimeoutMs, byte aCommand, byte[] aTxData) {
+        private static void Transceive(ShdlcConnection aConnection, byte aSlaveAdr, int aResponseTimeoutMs, byte aCommand, byte[] aTxData) {
             byte[] dummy;
-            Transceive(aConnecton, aSlaveAdr, aResponseTimeoutMs, aCommand, aTxData, out dummy, 0);
+            Transceive(aConnection, aSlaveAdr, aResponseTimeoutMs, aCommand, aTxData, out dummy, 0);
         }
 
-        private static void Transceive(ShdlcConnection aConnecton, byte aSlaveAdr, int aResponseTimeoutMs, byte aCommand, 
+        private static void Transceive(ShdlcConnection aConnection, byte aSlaveAdr, int aResponseTimeoutMs, byte aCommand, 
             byte[] aTxData, out byte[] aRxData, int aResponseLength) {
-            Transceive(aConnecton, aSlaveAdr, aResponseTimeoutMs, aCommand, aTxData, out aRxData, aResponseLength, aResponseLength, 1);
+            Transceive(aConnection, aSlaveAdr, aResponseTimeoutMs, aCommand, aTxData, out aRxData, aResponseLength, aResponseLength, 1);
         }
 
-        private static void Transceive(ShdlcConnection aConnecton, byte aSlaveAdr, int aResponseTimeoutMs, byte aCommand, byte[] aTxData, 
+        private static void Transceive(ShdlcConnection aConnection, byte aSlaveAdr, int aResponseTimeoutMs, byte aCommand, byte[] aTxData, 
             out byte[] aRxData, int aResponseLengthMin, int aResponseLengthMax, int aResponseLengthMod = 1) {
             try {
                 byte aMiso;
-                aConnecton.Transceive(aSlaveAdr, aResponseTimeoutMs, aCommand, aTxData, out aMiso, out aRxData);
+                aConnection.Transceive(aSlaveAdr, aResponseTimeoutMs, aCommand, aTxData, out aMiso, out aRxData);
             } catch(ShdlcException e) {
                 throw new SFC5xxxException(e.ErrorCode);
             }
