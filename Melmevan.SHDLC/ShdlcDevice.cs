@@ -420,7 +420,7 @@ namespace Melmevan.SHDLC
     {
       byte accessLevel;
       ShdlcException.ThrowIfError(ShdlcDriverDllAdapter.GetAccessLevel(this._Connection.PortHandle, this._SlaveAddr, out accessLevel));
-      return System.Convert.ToInt32(accessLevel);
+      return accessLevel;
     }
 
     /// <summary>
@@ -433,7 +433,7 @@ namespace Melmevan.SHDLC
       byte accessLevel, volatileInfo;
       ShdlcException.ThrowIfError(ShdlcDriverDllAdapter.GetAccessLevelAdv(this._Connection.PortHandle, this._SlaveAddr, out accessLevel, out volatileInfo));
       aVolatileInfo = (volatileInfo == 0) ? false : true;
-      return System.Convert.ToInt32(accessLevel);
+      return accessLevel;
     }
     /// <summary>
     /// Set a new access level.

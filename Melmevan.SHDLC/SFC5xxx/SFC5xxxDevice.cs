@@ -621,7 +621,7 @@ namespace Melmevan.SHDLC.SFC5xxx {
             }
             Byte pMeasuredValuesCount;
             SFC5xxxException.ThrowIfError(SFC5xxxDriverDllAdapter.ReadMeasuredValueBuffered(_Connection.PortHandle, _SlaveAddr, (Byte)aDataScaling, out aLostValueCount, out aRemainingValueCount, out pMeasuredValuesCount, out aSamplingTime, pMeasuredValuesBuffer));
-            float[] data = new float[(int)pMeasuredValuesCount];
+            float[] data = new float[pMeasuredValuesCount];
             for (Int32 i = 0; i < pMeasuredValuesCount; i++) {
                 data[i] = pMeasuredValuesBuffer[i];
             }
@@ -661,15 +661,14 @@ namespace Melmevan.SHDLC.SFC5xxx {
             Byte aNumberOfChannels, aMeasuredFlowCount;
             SFC5xxxException.ThrowIfError(SFC5xxxDriverDllAdapter.ReadSignalBuffered(_Connection.PortHandle, _SlaveAddr, (Byte)aDataScaling, out aNumberOfChannels, out aLostValueSetCount, out aRemainingValueSetCount, out aMeasuredFlowCount, out aSamplingTime, aMeasuredFlowBuffer));
             if (aMeasuredFlowCount == 0) {
-                float[][] valueEmpty = new float[(int)aNumberOfChannels][];
+                float[][] valueEmpty = new float[aNumberOfChannels][];
                 for (UInt32 i = 0; i < aNumberOfChannels; i++) {
-                    float[] tmp = new float[0];
-                    valueEmpty[i] = tmp;
+                    valueEmpty[i] = new float[0];
                 }
                 return valueEmpty;
             }
             if (aMeasuredFlowCount % aNumberOfChannels != 0) throw new Exception("SFC5xxxDevice.ReadSignalBuffer: number of received values is not a multiple of enabled channels.");
-            float[][] value = new float[(int)aNumberOfChannels][];
+            float[][] value = new float[aNumberOfChannels][];
             for (UInt32 i = 0; i < aNumberOfChannels; i++) {
                 value[i] = new float[aMeasuredFlowCount / aNumberOfChannels];
                 for (UInt32 j = 0; j < value[i].Length; j++) {
@@ -693,9 +692,9 @@ namespace Melmevan.SHDLC.SFC5xxx {
         /// <param name="aSensorCalibField">Stream position in sensor calibration info file</param>
         /// <returns>Linked FlashLocation number or -1 if value is not linked</returns>
         public int GetLinkedFlashLocationOfSensorCalibField(uint aSensorCalibField) {
-            int aLinkedFlashLocation = 0;
+            int aLinkedFlashLocation;
             SFC5xxxException.ThrowIfError(SFC5xxxDriverDllAdapter.GetLinkedFlashLocationOfSensorCalibField(_Connection.PortHandle, _SlaveAddr, aSensorCalibField, out aLinkedFlashLocation));
-            return Convert.ToInt32(aLinkedFlashLocation);
+            return aLinkedFlashLocation;
         }
 
         /// <summary>
@@ -1112,7 +1111,7 @@ namespace Melmevan.SHDLC.SFC5xxx {
         /// <returns>Bytes read from the device</returns>
         public Byte[] ReadUserMemory(Byte aStartAddress, Byte aReadSize) {
             Byte[] aReadData = new Byte[aReadSize];
-            SFC5xxxException.ThrowIfError(SFC5xxxDriverDllAdapter.ReadUserMemory(_Connection.PortHandle, _SlaveAddr, (Byte)aStartAddress, aReadSize, aReadData));
+            SFC5xxxException.ThrowIfError(SFC5xxxDriverDllAdapter.ReadUserMemory(_Connection.PortHandle, _SlaveAddr, aStartAddress, aReadSize, aReadData));
             return aReadData;
         }
 
@@ -1934,7 +1933,7 @@ namespace Melmevan.SHDLC.SFC5xxx {
                 float[] aCoefficients = new float[MAX_NUMBER_CONTROLLER_COEFF];
                 CmdNotSupportedByFwException.ThrowIfFwVersionOlderThan(FirmwareVersion, 1, 52);
                 SFC5xxxException.ThrowIfError(SFC5xxxDriverDllAdapter.GetCurrentFlowControllerCoefficients(_Connection.PortHandle, _SlaveAddr, aCoefficients, out aNumberCoefficients));
-                Array.Resize(ref aCoefficients, (int)aNumberCoefficients); // resize
+                Array.Resize(ref aCoefficients, aNumberCoefficients); // resize
                 return aCoefficients;
             }
             set {
@@ -1955,7 +1954,7 @@ namespace Melmevan.SHDLC.SFC5xxx {
                 float[] aCoefficients = new float[MAX_NUMBER_CONTROLLER_COEFF];
                 CmdNotSupportedByFwException.ThrowIfFwVersionOlderThan(FirmwareVersion, 1, 52);
                 SFC5xxxException.ThrowIfError(SFC5xxxDriverDllAdapter.GetDefaultFlowControllerCoefficients(_Connection.PortHandle, _SlaveAddr, aCoefficients, out aNumberCoefficients));
-                Array.Resize(ref aCoefficients, (int)aNumberCoefficients); // resize
+                Array.Resize(ref aCoefficients, aNumberCoefficients); // resize
                 return aCoefficients;
             }
         }
