@@ -1565,7 +1565,7 @@ namespace Melmevan.SHDLC.SFC5xxx {
         /// </summary>
         public CalibConditions McbInitialCalibConditions {
             get {
-                CalibConditions aVariable = new CalibConditions();
+                CalibConditions conditions = new CalibConditions();
                 StringBuilder pInitialCalibCompanyString = new StringBuilder(256);
                 StringBuilder pInitialCalibOperatorString = new StringBuilder(256);
                 CmdNotSupportedByFwException.ThrowIfFwVersionOlderThan(FirmwareVersion, 1, 10);
@@ -1575,20 +1575,20 @@ namespace Melmevan.SHDLC.SFC5xxx {
                 Byte pInitialCalibRealGasCalib;
                 float pInitialCalibAccuracyPercentOfSetpoint, pInitialCalibAccuracyPercentOfFullscale;
                 SFC5xxxException.ThrowIfError(SFC5xxxDriverDllAdapter.GetMCBDataInitialCalibCondition(_Connection.PortHandle, _SlaveAddr, pInitialCalibCompanyString, 256, pInitialCalibOperatorString, 256, out pInitialCalibDateAndTimeYear, out pInitialCalibDateAndTimeMonth, out pInitialCalibDateAndTimeDay, out pInitialCalibDateAndTimeHour, out pInitialCalibDateAndTimeMinute, out pInitialCalibTemperatureDegC, out pInitialCalibPressureBar, out pInitialCalibDiffPressureBar, out pInitialCalibRealGasCalib, out pInitialCalibAccuracyPercentOfSetpoint, out pInitialCalibAccuracyPercentOfFullscale));
-                aVariable.Company = pInitialCalibCompanyString.ToString();
-                aVariable.Operator = pInitialCalibOperatorString.ToString();
+                conditions.Company = pInitialCalibCompanyString.ToString();
+                conditions.Operator = pInitialCalibOperatorString.ToString();
                 try {
-                    aVariable.DateAndTime = new DateTime(pInitialCalibDateAndTimeYear, pInitialCalibDateAndTimeMonth, pInitialCalibDateAndTimeDay, pInitialCalibDateAndTimeHour, pInitialCalibDateAndTimeMinute, 0);
+                    conditions.DateAndTime = new DateTime(pInitialCalibDateAndTimeYear, pInitialCalibDateAndTimeMonth, pInitialCalibDateAndTimeDay, pInitialCalibDateAndTimeHour, pInitialCalibDateAndTimeMinute, 0);
                 } catch (ArgumentOutOfRangeException) {
-                    aVariable.DateAndTime = new DateTime(DateTime.MinValue.Ticks);
+                    conditions.DateAndTime = new DateTime(DateTime.MinValue.Ticks);
                 }
-                aVariable.TemperatureC = pInitialCalibTemperatureDegC;
-                aVariable.InletPressureBar = pInitialCalibPressureBar;
-                aVariable.DiffPressureBar = pInitialCalibDiffPressureBar;
-                aVariable.IsRealGasCalib = (pInitialCalibRealGasCalib == 0) ? false : true;
-                aVariable.AccuracyPercentOfSetpoint = pInitialCalibAccuracyPercentOfSetpoint;
-                aVariable.AccuracyPercentOfFullscale = pInitialCalibAccuracyPercentOfFullscale;
-                return aVariable;
+                conditions.TemperatureC = pInitialCalibTemperatureDegC;
+                conditions.InletPressureBar = pInitialCalibPressureBar;
+                conditions.DiffPressureBar = pInitialCalibDiffPressureBar;
+                conditions.IsRealGasCalib = (pInitialCalibRealGasCalib == 0) ? false : true;
+                conditions.AccuracyPercentOfSetpoint = pInitialCalibAccuracyPercentOfSetpoint;
+                conditions.AccuracyPercentOfFullscale = pInitialCalibAccuracyPercentOfFullscale;
+                return conditions;
             }
             set {
                 CmdNotSupportedByFwException.ThrowIfFwVersionOlderThan(FirmwareVersion, 1, 10);
@@ -1602,7 +1602,7 @@ namespace Melmevan.SHDLC.SFC5xxx {
         /// </summary>
         public CalibConditions McbRecalibConditions {
             get {
-                CalibConditions aVariable = new CalibConditions();
+                CalibConditions conditions = new CalibConditions();
                 StringBuilder pRecalibCompanyString = new StringBuilder(256);
                 StringBuilder pRecalibOperatorString = new StringBuilder(256);
                 CmdNotSupportedByFwException.ThrowIfFwVersionOlderThan(FirmwareVersion, 1, 10);
@@ -1612,20 +1612,20 @@ namespace Melmevan.SHDLC.SFC5xxx {
                 Byte pRecalibRealGasCalib;
                 float pRecalibAccuracyPercentOfSetpoint, pRecalibAccuracyPercentOfFullscale;
                 SFC5xxxException.ThrowIfError(SFC5xxxDriverDllAdapter.GetMCBDataRecalibCondition(_Connection.PortHandle, _SlaveAddr, pRecalibCompanyString, 256, pRecalibOperatorString, 256, out pRecalibDateAndTimeYear, out pRecalibDateAndTimeMonth, out pRecalibDateAndTimeDay, out pRecalibDateAndTimeHour, out pRecalibDateAndTimeMinute, out pRecalibTemperatureDegC, out pRecalibPressureBar, out pRecalibDiffPressureBar, out pRecalibRealGasCalib, out pRecalibAccuracyPercentOfSetpoint, out pRecalibAccuracyPercentOfFullscale));
-                aVariable.Company = pRecalibCompanyString.ToString();
-                aVariable.Operator = pRecalibOperatorString.ToString();
+                conditions.Company = pRecalibCompanyString.ToString();
+                conditions.Operator = pRecalibOperatorString.ToString();
                 try {
-                    aVariable.DateAndTime = new DateTime(pRecalibDateAndTimeYear, pRecalibDateAndTimeMonth, pRecalibDateAndTimeDay, pRecalibDateAndTimeHour, pRecalibDateAndTimeMinute, 0);
+                    conditions.DateAndTime = new DateTime(pRecalibDateAndTimeYear, pRecalibDateAndTimeMonth, pRecalibDateAndTimeDay, pRecalibDateAndTimeHour, pRecalibDateAndTimeMinute, 0);
                 } catch (ArgumentOutOfRangeException) {
-                    aVariable.DateAndTime = new DateTime(DateTime.MinValue.Ticks);
+                    conditions.DateAndTime = new DateTime(DateTime.MinValue.Ticks);
                 }
-                aVariable.TemperatureC = pRecalibTemperatureDegC;
-                aVariable.InletPressureBar = pRecalibPressureBar;
-                aVariable.DiffPressureBar = pRecalibDiffPressureBar;
-                aVariable.IsRealGasCalib = (pRecalibRealGasCalib == 0) ? false : true;
-                aVariable.AccuracyPercentOfSetpoint = pRecalibAccuracyPercentOfSetpoint;
-                aVariable.AccuracyPercentOfFullscale = pRecalibAccuracyPercentOfFullscale;
-                return aVariable;
+                conditions.TemperatureC = pRecalibTemperatureDegC;
+                conditions.InletPressureBar = pRecalibPressureBar;
+                conditions.DiffPressureBar = pRecalibDiffPressureBar;
+                conditions.IsRealGasCalib = (pRecalibRealGasCalib == 0) ? false : true;
+                conditions.AccuracyPercentOfSetpoint = pRecalibAccuracyPercentOfSetpoint;
+                conditions.AccuracyPercentOfFullscale = pRecalibAccuracyPercentOfFullscale;
+                return conditions;
             }
             set {
                 CmdNotSupportedByFwException.ThrowIfFwVersionOlderThan(FirmwareVersion, 1, 10);
