@@ -2054,23 +2054,23 @@ namespace Melmevan.SHDLC.SFC5xxx {
                 System.IO.File.Delete(aTargetPath + "\\" + aDllFileName);
 
                 // Get resource
-                string aResourceToLoad;
+                string aPlatformFolder;
                 if (IntPtr.Size == 8) {
-                    aResourceToLoad = "x64\\";
+                    aPlatformFolder = "x64\\";
                     Melmevan.FileIO.ResourceUpdater.UpdateResource(
                         Resource.SFC5xxxDriver_x64, 
-                        aResourceToLoad + aDllFileName,
+                        aPlatformFolder + aDllFileName,
                         FileIO.ResourceUpdater.StandardGovernors.Name);
                 } else {
-                    aResourceToLoad = "x86\\";
+                    aPlatformFolder = "x86\\";
                     Melmevan.FileIO.ResourceUpdater.UpdateResource(
                         Resource.SFC5xxxDriver_x86, 
-                        aResourceToLoad + aDllFileName,
+                        aPlatformFolder + aDllFileName,
                         FileIO.ResourceUpdater.StandardGovernors.Name);
                 }
 
                 // Load Dll
-                KernelHelper.LoadLibrary(aTargetPath + aResourceToLoad + aDllFileName);
+                KernelHelper.LoadLibrary(aTargetPath + aPlatformFolder + aDllFileName);
                 _DllUnpacked = true;
             }
         }
