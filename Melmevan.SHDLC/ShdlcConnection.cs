@@ -344,9 +344,9 @@ namespace Melmevan.SHDLC
         foreach (string driverDllName in listOfDllNames)
         {
           string dllFullName = driverDllName + ".dll";
-          string strDLLFullPath = Path.GetDirectoryName(Assembly.GetCallingAssembly().Location) + "\\";
+          string strDLLFolder = Path.GetDirectoryName(Assembly.GetCallingAssembly().Location) + "\\";
 
-          File.Delete(strDLLFullPath + "\\" + dllFullName);
+          File.Delete(strDLLFolder + "\\" + dllFullName);
 
           // The following decides if dll needs to be placed in a x64 or x86 folder:
           string bitsStr;
@@ -368,7 +368,7 @@ namespace Melmevan.SHDLC
           }
 
           // The following loads the DLL
-          KernelHelper.LoadLibrary(strDLLFullPath + bitsStr + dllFullName);
+          KernelHelper.LoadLibrary(strDLLFolder + bitsStr + dllFullName);
         }
         _DllUnpacked = true;
       }
