@@ -317,7 +317,11 @@ namespace Melmevan.SHDLC
               if (aAbortWhenFirstFound)
                 break;
             }
+            else if (ScanProgress != null)   // no serial number: no device found at this address
+              ScanProgress(this, new ScanProgressEventArg(aScanAdrStart, aScanAdrStop, (byte)adr, aAbortWhenFirstFound, null));
           }
+          else if (ScanProgress != null)     // no article code: no device found at this address
+            ScanProgress(this, new ScanProgressEventArg(aScanAdrStart, aScanAdrStop, (byte)adr, aAbortWhenFirstFound, null));
         }
         else   //sends start address, stop address, current address, abort flag, and the currently found device (here: no device found -> null reference).
         {
