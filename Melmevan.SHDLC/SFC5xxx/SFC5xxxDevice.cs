@@ -520,7 +520,7 @@ namespace Melmevan.SHDLC.SFC5xxx {
             string str =
                 "--- FlowLinearizationConfig ---" + multiLineSep +
                 "  LinearizationType:     " + LinearizationType.ToString() + multiLineSep +
-                "  Square:     " + SamplingPoints.ToString() + multiLineSep +
+                "  SamplingPoints:        " + string.Join(" ", SamplingPoints.ConvertAll(p => "(" + p.x + ", " + p.y + ")")) + multiLineSep +
                 "------------------" + multiLineSep;
 
             return str;
