@@ -36,11 +36,16 @@ namespace Melmevan.SHDLC
   /// </summary>
   public class KernelHelper
   {
-    [DllImport("Kernel32.dll")]
+    [DllImport("Kernel32.dll", SetLastError = true)]
     public static extern IntPtr LoadLibrary(string path);
 
-    [DllImport("Kernel32.dll")]
-    public static extern uint GetLastError();
+    /// <summary>
+    /// The error code of the last LoadLibrary call on this thread, as the runtime saved it right after the call.
+    /// </summary>
+    public static uint GetLastError()
+    {
+      return (uint)Marshal.GetLastWin32Error();
+    }
   }
   /// <summary>
   /// Adapter class for the raw functions provided by the ShdlcDriver.dll.
